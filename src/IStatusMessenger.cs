@@ -1,0 +1,10 @@
+namespace ELBETO.UniversalProgrammer.Core
+{
+    /// <summary>
+    /// Target for one-line status text.
+    /// </summary>
+    public interface IStatusMessenger
+    {
+        void UpdateStatusMessage(string message);
+    }
+}
