@@ -210,7 +210,6 @@ namespace ELBETO.UniversalProgrammer.Core
 									newKey.KeyLoaded = true;
 
 									_dbEncryptedKeysToImport.Add(newKey);
-									break;
 								}
 								else if (key.EngineID == engineId)
 								{

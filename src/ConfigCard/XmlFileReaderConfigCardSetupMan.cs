@@ -101,8 +101,8 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
 
                 if (pluginNode != null)
                 {
-                    // The node is removed only in memory; the document is not saved here.
                     pluginNode.ParentNode.RemoveChild(pluginNode);
+                    xmlDoc.Save(PluginManager.PLUGIN_CONFIG_FILE_DIRECTORY + "PluginConfig.xml");
                 }
             }
             catch (System.Exception ex)

@@ -10,9 +10,9 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraBars.Docking;
 using ELBETO.UniversalProgrammer.Base;
-using QuaroFen.Smartcard.CardEdge.Artemis;
+using ElbetoGlobal.Smartcard.CardEdge.Artemis;
 using QuaroFen.Smartcard.CardEdge.Artemis.Interpreter;
-using QuaroFen.Smartcard.Reader.Artemis.Configuration;
+using ElbetoGlobal.Smartcard.Reader.Artemis.Configuration;
 using System.Diagnostics;
 using DevExpress.XtraEditors;
 
