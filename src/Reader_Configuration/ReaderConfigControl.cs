@@ -71,6 +71,7 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
         {
             InitializeComponent();
             PopulateEncoderList();
+            ReaderConfigPluginManager.Instance.PluginInstallIssueEvent += Instance_PluginInstallIssueEvent;
         }
 
         public IDataManager DataManager
