@@ -561,17 +561,17 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
 
                         Thread threadUploadKeySet = new Thread(new ParameterizedThreadStart(UploadNewKeySetThread));
                         threadUploadKeySet.Name = "SAM Key Set Upload Thread";
-                        threadUploadKeySet.Start(newKeySet);
 
                         // The worker reaches this dialog through the static field. `ShowDialog`
                         // blocks until the worker closes it, so sets upload one after another.
-                        // Updates sent before the dialog's handle exists are skipped by the guard
-                        // in `UpdateProgressDialog`.
+                        // The worker starts once the dialog is shown, so that its updates and its
+                        // closing find the dialog's handle.
                         using (_progressDlg = new ProgressDialog(ELBETO.UniversalProgrammer.Core.Properties.Resources.InstallingPluginPackage))
                         {
                             _progressDlg.AllowCancel = false;
                             _progressDlg.Text = string.Format(ELBETO.UniversalProgrammer.Core.Properties.Resources.UploadingKeySet);
                             _progressDlg.Message = ELBETO.UniversalProgrammer.Core.Properties.Resources.UploadingKeySet + ": " + name;
+                            _progressDlg.Shown += delegate { threadUploadKeySet.Start(newKeySet); };
                             _progressDlg.ShowDialog();
                         }
 
