@@ -119,6 +119,7 @@ namespace ELBETO.UniversalProgrammer.Example
                 customKey.OID = key.OID;
                 customKey.Label = key.KeyLabel;
                 customKey.KeyLength = key.KeyLength;
+                customKey.EncryptedKey = key.SnmpExportMessage;
                 customKey.EngineID = engineId;
                 customKey.Save();
             }

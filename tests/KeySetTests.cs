@@ -41,12 +41,10 @@ namespace ELBETO.UniversalProgrammer.Tests
         [Fact]
         public void NewKeySetTakesCustomAndNewKeysRefusesATakenNameAndIsSaved()
         {
-            EncoderKeyReference keyRef = KeyReference();
-            Key lobbyKey = keyRef.CustomerKeys.Single(key => key.KeyLabel == "Lobby custom key");
             bool duplicateRefused = false;
             WhenShown<KeySetForm>(form =>
             {
-                ChooseKey(form, 0, lobbyKey);
+                ChooseKey(form, 0, form.CustomKeys.Single(key => key.KeyLabel == "Lobby custom key"));
                 WhenShown<KeyCreateForm>(create =>
                 {
                     Field<TextEdit>(create, "txtKeyLabel").Text = "Privacy key";
@@ -61,16 +59,13 @@ namespace ELBETO.UniversalProgrammer.Tests
                 Field<SimpleButton>(form, "btnOk").PerformClick();
             });
 
-            Assert.Equal("Lobby SNMP keys", KeySetForm.CreateNewKeySet(READER, keyRef, "ConfigCard", false, true));
+            Example.Program.RunKeySet(DataManager, READER);
+
             Assert.True(duplicateRefused);
-            Key newKey = keyRef.NewCustomerKeys.Single();
-            Assert.Equal("Privacy key", newKey.KeyLabel);
+            ICustomKey newKey = DataManager.KeyManager.GetCustomKeyByLabel(ENGINE, "Privacy key");
             Assert.Equal(16, newKey.KeyLength);
-
-            IList<KeySet> saved = KeySetForm.UploadNewKeySet(DataManager.KeyManager, ENGINE, keyRef.NewKeySets);
-
-            Assert.Equal("ConfigCard", saved.Single().KeySetTypeName);
-            Assert.Equal(new[] { lobbyKey.OID, newKey.OID }, DataManager.KeyManager.ListKeySetItems(ENGINE)
+            Assert.Equal(32, newKey.EncryptedKey.Length);
+            Assert.Equal(new[] { "0301070901", newKey.OID }, DataManager.KeyManager.ListKeySetItems(ENGINE)
                 .Where(item => item.KeySetName == "Lobby SNMP keys").Select(item => item.KeyOID).ToArray());
         }
 

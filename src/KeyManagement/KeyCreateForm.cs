@@ -8,19 +8,11 @@ namespace ELBETO.UniversalProgrammer.Core.Sam
 {
     /// <summary>
     /// Creates a new custom key: a label that no key in customKeys uses, a length among the allowed
-    /// ones (fixed when RestrictKeyLength is set), random key material and a new custom-key OID.
-    /// On OK, Key holds the new key.
+    /// ones (fixed when RestrictKeyLength is set) and random key material. The caller gives it its
+    /// OID. On OK, Key holds the new key.
     /// </summary>
     public class KeyCreateForm : DevExpress.XtraEditors.XtraForm
     {
-        /// <summary>
-        /// Every custom-key OID starts with this.
-        /// </summary>
-        private const string CUSTOM_KEY_OID_PREFIX = "03010709";
-        /// <summary>
-        /// Random bytes after the prefix at least (the same OID length that KeySetForm gives).
-        /// </summary>
-        private const int MIN_OID_RANDOM_BYTES = 14;
         private static readonly int[] KEY_LENGTHS = new int[] { 8, 16, 24, 32 };
 
         private DevExpress.XtraEditors.LabelControl lblKeyLabel;
@@ -34,22 +26,20 @@ namespace ELBETO.UniversalProgrammer.Core.Sam
 
         private readonly EncoderInfo _encoder;
         private readonly List<Key> _customKeys;
-        private readonly int _minimumOidLength;
         private string _suggestedLabel;
         private Key _key;
 
         /// <param name="encoder">The encoder the key is for (gives the key's engine ID).</param>
-        /// <param name="customKeys">Existing keys: the label and the OID must differ from theirs.</param>
+        /// <param name="customKeys">Existing keys: the label must differ from theirs.</param>
         /// <param name="defaultKeyLength">The length selected at first (16 when null).</param>
-        /// <param name="minimumOidLength">The shortest OID allowed, in hex characters (as KeySetForm
-        /// compares it); the OID is never shorter than the prefix plus 14 random bytes.</param>
+        /// <param name="minimumOidLength">The shortest OID the slot takes; the OID that KeySetForm
+        /// gives the key is always longer.</param>
         public KeyCreateForm(EncoderInfo encoder, List<Key> customKeys, int? defaultKeyLength, int minimumOidLength)
         {
             InitializeComponent();
 
             _encoder = encoder;
             _customKeys = customKeys ?? new List<Key>();
-            _minimumOidLength = minimumOidLength;
 
             List<int> lengths = new List<int>(KEY_LENGTHS);
             int selectedLength = defaultKeyLength.HasValue && defaultKeyLength.Value > 0 ? defaultKeyLength.Value : 16;
@@ -117,28 +107,6 @@ namespace ELBETO.UniversalProgrammer.Core.Sam
             return false;
         }
 
-        private bool OidInUse(string oid)
-        {
-            foreach (Key key in _customKeys)
-            {
-                if (key != null && string.Equals(key.OID, oid, StringComparison.OrdinalIgnoreCase))
-                    return true;
-            }
-            return false;
-        }
-
-        private string NewOid()
-        {
-            int randomBytes = Math.Max(MIN_OID_RANDOM_BYTES, (_minimumOidLength - CUSTOM_KEY_OID_PREFIX.Length + 1) / 2);
-            string oid;
-            do
-            {
-                oid = CUSTOM_KEY_OID_PREFIX + Helper.ByteArrayToHexString(Helper.GenerateRandomBytes(randomBytes));
-            }
-            while (OidInUse(oid));
-            return oid;
-        }
-
         private void chkSeosADFOid_CheckedChanged(object sender, EventArgs e)
         {
             // Only a label the user has not changed follows the check box.
@@ -171,7 +139,6 @@ namespace ELBETO.UniversalProgrammer.Core.Sam
             int keyLength = Convert.ToInt32(ddlKeyLength.SelectedItem);
             _key = new Key()
             {
-                OID = NewOid(),
                 KeyLabel = label,
                 KeyLength = keyLength,
                 EngineID = _encoder != null ? _encoder.EngineID : null,
