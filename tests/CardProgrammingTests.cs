@@ -25,6 +25,7 @@ namespace ELBETO.UniversalProgrammer.Tests
             };
             map.DataFields.Add(new DataField(0, 26));
             generator.SetDataMap1(map);
+            generator.SetDataMap2(new DataMap { CardType = CardType.Mifare1k, AID = 0x5A, Sector = 2, SectorsToRead = 1, MifareKey = MifareKeyType.KeyB, AuthKey = new Key { OID = "0301070902" } });
             generator.ReaderConfigOptions.Add(new ConfigurationItem("030107010A", "0203"));
             return generator;
         }
@@ -43,6 +44,8 @@ namespace ELBETO.UniversalProgrammer.Tests
 
             Assert.Equal("2B0601040181E438010102010701", CardValue("0104"));
             Assert.Equal("0203", CardValue("030107010A"));
+            Assert.NotNull(CardValue("0301070B01"));
+            Assert.NotEqual(CardValue("0301070B01"), CardValue("0301070B02"));
             Assert.Equal(2, ConfigCardGenerator.ScanCardForCredits(READER, KEY));
             int remaining;
             Assert.True(ConfigCardGenerator.GetCredentialCounters(READER, KEY, out remaining));

@@ -59,5 +59,29 @@ namespace ELBETO.UniversalProgrammer.Tests
                 Assert.Equal("ICE0002;Green;Blue", ReaderConfigPluginManager.Instance.GetPlugin(typeof(ReaderConfigPlugin.SnmpLedReaderConfigPlugin).FullName).SaveConfiguration());
             }
         }
+
+        [Fact]
+        public void AnotherAppletVersionOnTheSamIsReplacedOnlyWhenTheUserAgrees()
+        {
+            System.IO.File.WriteAllText(SimulatedEncoder.StateFile, System.IO.File.ReadAllText(SimulatedEncoder.StateFile).Replace(
+                "<Assembly Name=\"Core.Applet\" Version=\"1.0.0.0\" Essential=\"true\" />",
+                "<Assembly Name=\"Core.Applet\" Version=\"1.0.0.0\" Essential=\"true\" /><Assembly Name=\"ReaderConfig.Applet\" Version=\"1.1.0.0\" Essential=\"false\" />"));
+            SimulatedEncoder.StateFile = SimulatedEncoder.StateFile;
+
+            foreach (DialogResult answer in new[] { DialogResult.Cancel, DialogResult.OK })
+            {
+                using (ReaderConfigHostForm host = new ReaderConfigHostForm(new ReaderConfigControl()))
+                {
+                    WhenShown<Form>(box => box.DialogResult = answer, box => !(box is ReaderConfigHostForm) && !(box is Core.ProgressDialog));
+                    host.Show();
+                    Application.DoEvents();
+                }
+                using (ArtemisSam sam = ArtemisSam.Open(READER))
+                {
+                    Assert.Equal(answer == DialogResult.OK ? "1.2.0.0" : "1.1.0.0", sam.ListAssemblies().Single(applet => applet.Name == "ReaderConfig.Applet").Version.ToString());
+                    Assert.Contains(sam.ListAssemblies(), applet => applet.Name == "Core.Applet");
+                }
+            }
+        }
     }
 }
