@@ -62,6 +62,14 @@ namespace ELBETO.UniversalProgrammer.Tests
             missingKey.SetDataMap1(new DataMap { CardType = CardType.Mifare1k, AuthKey = new Key { OID = "03010709FF" } });
             Assert.Equal(CardProgrammingResult.MissingKeyOrCreditError, missingKey.GenerateCard(DataManager, 1));
 
+            ConfigCardGenerator badOption = new ConfigCardGenerator(READER, "ICE0001");
+            badOption.ReaderConfigOptions.Add(new ConfigurationItem("030107010A", "red"));
+            Assert.Equal(CardProgrammingResult.ProgrammingFailed, badOption.GenerateCard(DataManager, 1));
+
+            string credentials = Path.Combine(DataFolder, "SamCredentials.xml");
+            File.WriteAllText(credentials, File.ReadAllText(credentials).Replace(KEY, "0F0E0D0C0B0A09080706050403020100"));
+            Assert.Equal(CardProgrammingResult.UnknownError, SiteGenerator().GenerateCard(DataManager, 1));
+
             SamAuthentication.SetCurrentReader(DataManager.SamAuthManager, "Encoder 2");
             Assert.Equal(CardProgrammingResult.CardNotOnReader, new ConfigCardGenerator("Encoder 2", "ICE0001").GenerateCard(DataManager, 1));
             Assert.Equal(0, ConfigCardGenerator.ScanCardForCredits("Encoder 2", "FFEEDDCCBBAA99887766554433221100"));
