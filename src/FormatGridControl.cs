@@ -131,7 +131,8 @@ namespace ELBETO.UniversalProgrammer.Core
                 return; // we don't have enough information to set the format so just get out.
             }
 
-            if (_selectedFormat.FormatParams != null)
+            // With no format given, the parameters of the named format come from the store below.
+            if (_selectedFormat == null || _selectedFormat.FormatParams != null)
             {
                 // define the format params data source
                 _dtFormatParams = new DataTable();
@@ -139,9 +140,8 @@ namespace ELBETO.UniversalProgrammer.Core
                 _dtFormatParams.Columns.Add(Resources.FormatParamType, typeof(FormatParamType));
                 _dtFormatParams.Columns.Add(Resources.FormatEnfoceUnique, typeof(bool));
                 _dtFormatParams.Columns.Add(Resources.FormatParamDefaultValue, typeof(ulong));
-                // The step is stored as ushort here and widened to UInt32 when read back in
-                // SelectedFormat.
-                _dtFormatParams.Columns.Add(Resources.FormatAutoIncrementStep, typeof(ushort));
+                // The step is stored as uint, the type of FormatParameter.IncrementStep.
+                _dtFormatParams.Columns.Add(Resources.FormatAutoIncrementStep, typeof(uint));
                 _dtFormatParams.Columns.Add(Resources.FormatAutoNumberRanges, typeof(string));
                 _dtFormatParams.Columns.Add(Resources.FormatParamIsCardNumber, typeof(bool));
                 _dtFormatParams.Columns.Add(Resources.FormatParamMaxValue, typeof(ulong));
@@ -210,11 +210,13 @@ namespace ELBETO.UniversalProgrammer.Core
                     if (InstructionType == WorkInstructionType.VerifyRead && 
                         previousEncodeWI != null && 
                         previousEncodeWI.DataType == DataType.Card && 
-                        previousEncodeWI.InstructionType == WorkInstructionType.Encode)
+                        previousEncodeWI.InstructionType == WorkInstructionType.Encode &&
+                        !param.ParamName.EndsWith("_Read"))
                     {
                         // The suffix keeps the read step's names apart from the encode step's
                         // names, because ValidateSelectedFormatParameters rejects any name already
-                        // used by an earlier instruction.
+                        // used by an earlier instruction. A name that has it already, from an
+                        // earlier load of the same parameters, keeps a single suffix.
                         param.ParamName = param.ParamName + "_Read";
                     }
 
@@ -230,6 +232,8 @@ namespace ELBETO.UniversalProgrammer.Core
                     }
                 }
 
+                if (_selectedFormat == null)
+                    _selectedFormat = new Format();
                 _selectedFormat.FormatName = SelectedFormatName;
                 _selectedFormat.FormatParams = formatParameters;
 

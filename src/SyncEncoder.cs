@@ -270,16 +270,16 @@ namespace ELBETO.UniversalProgrammer.Core
 
 
 		/// <summary>
-		/// Runs Analyze first if needed. Steps run in this order: upload, delete database custom
-		/// keys, save encoder keys, delete ELBETO keys. The first exception returns false, and changes
-		/// already made remain.
+		/// Runs Analyze first if needed, and returns false when that fails. Steps run in this order:
+		/// upload, delete database custom keys, save encoder keys, delete ELBETO keys. The first
+		/// exception returns false, and changes already made remain.
 		/// </summary>
 		public bool Synchronize(Control invokableControl, IDataManager dataManager)
 		{
 			try
 			{
-				if (!_analyzed)
-					Analyze(dataManager.KeyManager);
+				if (!_analyzed && !Analyze(dataManager.KeyManager))
+					return false;
 
 				for (var i = 0; i < _dbEncryptedKeysToImport.Count; ++i)
 				{

@@ -247,6 +247,13 @@ namespace ELBETO.UniversalProgrammer.Core
                             // A chained assignment sets all four count labels to "0".
                             lblCustomUpload.Text = lblCustomeDelete.Text = lblCustomAdd.Text = lblElbetoDelete.Text = "0";
                         });
+                    else
+                        this.Invoke((MethodInvoker)delegate()
+                        {
+                            // A failed run closes the progress dialog too, and the report keeps
+                            // its lists until the next analysis.
+                            _progress.Close();
+                        });
                 }
                 );
 

@@ -97,12 +97,37 @@ namespace ELBETO.UniversalProgrammer.Tests
             }
         }
 
+        private class FormatStore : IFormatStore
+        {
+            public List<FormatParameter> GetFormatFieldInfo(string formatName, out string message)
+            {
+                message = null;
+                return new List<FormatParameter> { Param(formatName + " card number", FormatParamType.AutoIncrement, 1, "1-9", true) };
+            }
+        }
+
+        [Fact]
+        public void WithNoFormatGivenTheNamedFormatIsLoadedFromTheStore()
+        {
+            using (Form host = new Form())
+            {
+                FormatGridControl grid = Grid(host, WorkInstructionType.Encode, Param("Facility code", FormatParamType.Static, 12, null, false));
+                grid.FormatStore = new FormatStore();
+                grid.SetSelectedFormat(null);
+
+                Assert.Equal("H10301 card number", grid.SelectedFormat.FormatParams.Single().ParamName);
+            }
+        }
+
         [Fact]
         public void VerifyReadAfterAnEncodeMakesEveryParameterAStaticReadParameter()
         {
             using (Form host = new Form())
             {
-                FormatParameter read = Grid(host, WorkInstructionType.VerifyRead, Param("Card number", FormatParamType.AutoIncrement, 5, "1-9", true)).SelectedFormat.FormatParams.Single();
+                FormatParameter cardNumber = Param("Card number", FormatParamType.AutoIncrement, 5, "1-9", true);
+                FormatGridControl grid = Grid(host, WorkInstructionType.VerifyRead, cardNumber);
+                grid.SetSelectedFormat(new Format("H10301", new List<FormatParameter> { cardNumber }));
+                FormatParameter read = grid.SelectedFormat.FormatParams.Single();
 
                 Assert.Equal("Card number_Read", read.ParamName);
                 Assert.Equal(FormatParamType.Static, read.ParamType);

@@ -74,14 +74,23 @@ namespace ELBETO.UniversalProgrammer.Tests
         {
             EncoderKeyReference keyRef = KeyReference();
             Key lobbyKey = keyRef.CustomerKeys.Single(key => key.KeyLabel == "Lobby custom key");
+            List<string> createdKeyLabels = null;
             WhenShown<KeySetForm>(form =>
             {
+                WhenShown<KeyCreateForm>(create =>
+                {
+                    Field<TextEdit>(create, "txtKeyLabel").Text = "Group key";
+                    Field<SimpleButton>(create, "btnOk").PerformClick();
+                });
+                ChooseKey(form, 0, typeof(KeySetForm).GetField("CREATE_NEW_KEY", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+                createdKeyLabels = form.KeyGridItems.Select(row => row.CustomKey.KeyLabel).ToList();
                 ChooseKey(form, 0, lobbyKey);
                 Field<SimpleButton>(form, "btnOk").PerformClick();
             });
 
             KeySetForm.CreateNewKeySet(READER, keyRef, "ConfigCard", true, false);
 
+            Assert.Equal(new[] { "Group key", "Group key" }, createdKeyLabels);
             Assert.All(keyRef.NewKeySets.Values.Single(), row => Assert.Same(lobbyKey, row.CustomKey));
         }
     }

@@ -1,6 +1,8 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
+using ELBETO.UniversalProgrammer.Base;
 using ELBETO.UniversalProgrammer.Core.Reader_Configuration;
 using ELBETO.UniversalProgrammer.Example;
 using ElbetoGlobal.Smartcard;
@@ -57,6 +59,20 @@ namespace ELBETO.UniversalProgrammer.Tests
                 control.OpenReaderConfig();
                 Assert.StartsWith("Card loaded", host.StatusLine.Text);
                 Assert.Equal("ICE0002;Green;Blue", ReaderConfigPluginManager.Instance.GetPlugin(typeof(ReaderConfigPlugin.SnmpLedReaderConfigPlugin).FullName).SaveConfiguration());
+            }
+        }
+
+        [Fact]
+        public void PluginsReloadWhileNoSamIsCurrent()
+        {
+            typeof(SamAuthentication).GetField("_currentSam", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            using (ReaderConfigHostForm host = new ReaderConfigHostForm(new ReaderConfigControl()))
+            {
+                host.Show();
+                Application.DoEvents();
+                host.ReaderConfig.ReloadPlugins();
+
+                Assert.Equal("SNMP and LED reader configuration", Text(host.ReaderConfig, "ddlPluginList"));
             }
         }
 

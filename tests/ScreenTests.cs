@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -38,6 +39,26 @@ namespace ELBETO.UniversalProgrammer.Tests
                 Assert.Empty(Items(form, "listCustomToUpload").Concat(Items(form, "listCustomDelete"))
                     .Concat(Items(form, "listCustomAdd")).Concat(Items(form, "listElbetoDelete")));
                 Assert.Equal("SeedToKey_1", DataManager.KeyManager.GetCustomKeys().Single(key => key.OID == "2B0601040181E43801010201038522010203").Label);
+            }
+        }
+
+        [Fact]
+        public void AFailedSynchronizationIsReportedAndClosesItsProgress()
+        {
+            Assert.False(new SyncEncoder("No such reader").Synchronize(new Control(), DataManager));
+
+            using (SyncEncoderForm form = new SyncEncoderForm(DataManager))
+            {
+                form.Show();
+                Field<SimpleButton>(form, "btnAnalyze").PerformClick();
+                File.WriteAllText(Path.Combine(DataFolder, "KeyDatabase.xml"), "<NotAKeyDatabase />");
+                bool closedBySync = true;
+                Timer fallback = new Timer { Interval = 5000 };
+                fallback.Tick += delegate { closedBySync = false; Application.OpenForms.OfType<ProgressDialog>().First().Close(); };
+                fallback.Start();
+                Field<SimpleButton>(form, "btnSynchronize").PerformClick();
+                fallback.Dispose();
+                Assert.True(closedBySync);
             }
         }
 

@@ -739,7 +739,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                 {
                     keyCreateForm.RestrictKeyLength = (selectedKeyTypeLengths.Length == 1);
                     keyCreateForm.ShowSeosADFOidCheckBox = selectedKst.ToUpper() == "SEOS";
-                    keyCreateForm.CheckSeosADFOidCheckBox = _keyGridItems[manageKeysGridView.FocusedRowHandle].KeyTypeValue == KeyIdentifier.SeosSoAdfOid.ToString();
+                    keyCreateForm.CheckSeosADFOidCheckBox = (selectedObj as KeyGridItem).KeyTypeValue == KeyIdentifier.SeosSoAdfOid.ToString();
 
                     if (keyCreateForm.ShowDialog(this) == DialogResult.OK)
                     {
@@ -750,7 +750,15 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                         customKeySelectComboBox.Items.Add(key);
                         NewCustomKeys.Add(key);
                         _customKeys.Add(key);
-                        _keyGridItems[manageKeysGridView.FocusedRowHandle].CustomKey = key;
+                        // The focused row's item, and in group mode every row of its group, gets
+                        // the new key, as a custom choice does below.
+                        foreach (KeyGridItem keyGridItem in _keyGridItems)
+                        {
+                            if (keyGridItem == selectedObj || (GroupMode && keyGridItem.GroupName == (selectedObj as KeyGridItem).GroupName))
+                            {
+                                keyGridItem.CustomKey = key;
+                            }
+                        }
                         manageKeysGridView.RefreshEditor(true);
                         manageKeysGridView.RefreshData();
                     }

@@ -455,7 +455,7 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
 
         public void SetRemainingCredits()
         {
-            if (SelectedEncoder != null)
+            if (SelectedEncoder != null && SamAuthentication.CurrentSam != null)
             {
                 int remainingCredits;
                 // The counter comes back through the out parameter.
