@@ -557,8 +557,8 @@ namespace ELBETO.UniversalProgrammer.Core
         {
             if (e.Value is int || e.Value is FormatParamType)
             {
-                FormatParamType displayText = (FormatParamType)e.Value;
-                switch (displayText)
+                FormatParamType paramType = (FormatParamType)e.Value;
+                switch (paramType)
                 {
                     case FormatParamType.AutoIncrement:
                         e.DisplayText = Resources.FormatParamTypeAutoIncrement;

@@ -106,9 +106,9 @@ namespace ELBETO.UniversalProgrammer.Core
 				_dbCustomSeedKeyOids = new List<string>(); 
 
 				OnAnalyzingStageChangedEvent(AnalyzingStage.ScanDbElbetoKeys);
-				using (IUniversalEncoderDispatcher digitalPersonaEncoder = DispatcherFactory.BuildDispatcher(_readerName))
+				using (IUniversalEncoderDispatcher dispatcher = DispatcherFactory.BuildDispatcher(_readerName))
 				{
-					using (ArtemisSam sam = digitalPersonaEncoder.GetArtemisSam())
+					using (ArtemisSam sam = dispatcher.GetArtemisSam())
 					{
 						// If the module is not a SamWithSnmpSupport, this cast throws and Analyze
 						// returns false.

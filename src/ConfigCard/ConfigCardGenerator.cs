@@ -206,21 +206,21 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
                                     KeyConfigurationItem keyConfigItemAppAuth = new KeyConfigurationItem(oid, KeyIdentifier.ICLASS_LEGACY_APP_APPLICATION_AUTHENTICATION_KEY);
 
                                     // encryption key configuration, optionally overridden with a fixed engine-independent OID
-                                    string oid2;
+                                    string encryptionOid;
                                     if (_overrideIClassEncryptionKeyToElbeto)
                                     {
                                         // The fixed OID is used without a key manager lookup, so
                                         // it does not depend on the engine id.
-                                        oid2 = "2B0601040181E43801010201090501";
+                                        encryptionOid = "2B0601040181E43801010201090501";
                                     }
                                     else
                                     {
-                                        oid2 = dataManager.KeyManager.FindOid(engineId, _iClassElbetoAppConfig, KeyIdentifier.ICLASS_LEGACY_APP_ENCRYPTION_KEY).OID;
+                                        encryptionOid = dataManager.KeyManager.FindOid(engineId, _iClassElbetoAppConfig, KeyIdentifier.ICLASS_LEGACY_APP_ENCRYPTION_KEY).OID;
                                     }
-                                    KeyConfigurationItem keyConfigItemEncrypt = new KeyConfigurationItem(oid2, KeyIdentifier.ICLASS_LEGACY_APP_ENCRYPTION_KEY);
+                                    KeyConfigurationItem keyConfigItemEncrypt = new KeyConfigurationItem(encryptionOid, KeyIdentifier.ICLASS_LEGACY_APP_ENCRYPTION_KEY);
 
-                                    string oid3 = dataManager.KeyManager.FindOid(engineId, _iClassElbetoAppConfig, KeyIdentifier.ICLASS_LEGACY_APP_DIVERSIFICATION_KEY).OID;
-                                    KeyConfigurationItem keyConfigItemDiversify = new KeyConfigurationItem(oid3, KeyIdentifier.ICLASS_LEGACY_APP_DIVERSIFICATION_KEY);
+                                    string diversificationOid = dataManager.KeyManager.FindOid(engineId, _iClassElbetoAppConfig, KeyIdentifier.ICLASS_LEGACY_APP_DIVERSIFICATION_KEY).OID;
+                                    KeyConfigurationItem keyConfigItemDiversify = new KeyConfigurationItem(diversificationOid, KeyIdentifier.ICLASS_LEGACY_APP_DIVERSIFICATION_KEY);
 
                                     keyConfigItems.Add(keyConfigItemAppAuth);
                                     keyConfigItems.Add(keyConfigItemEncrypt);
@@ -229,7 +229,7 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
                                     // The encryption key OID is added to the key checks only, not
                                     // to the configuration items.
                                     configItems.Add(new ConfigurationItem("0104", oid));
-                                    configItems.Add(new ConfigurationItem("0106", oid3));
+                                    configItems.Add(new ConfigurationItem("0106", diversificationOid));
                                 }
                                 
                                 #endregion
@@ -286,12 +286,12 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
                                     keyConfigItemSEOS = new KeyConfigurationItem(oidInternalAuth, KeyIdentifier.SEOS_ELBETO_APP_SCP_ICE_INTERNAL_AUTHENTICATE_KEY);
                                     keyConfigItems.Add(keyConfigItemSEOS);
 
-                                    string SEOS_APP_Mode = dataManager.KeyManager.FindOid(engineId, _seosElbetoAppConfig, KeyIdentifier.SEOS_ELBETO_APP_SCP_MODE_ID).OID;
+                                    string seosAppModeOid = dataManager.KeyManager.FindOid(engineId, _seosElbetoAppConfig, KeyIdentifier.SEOS_ELBETO_APP_SCP_MODE_ID).OID;
 
                                     // Each OID is prefixed with its length in bytes, then the
                                     // fixed trailer is appended. The order is mode, master tag,
                                     // config message, then internal auth, and it must not change.
-                                    string seosConfigString = GetLV(SEOS_APP_Mode) + GetLV(oidMasterTag) + GetLV(oidConfigMessage) + GetLV(oidInternalAuth) + "02010202FF00";
+                                    string seosConfigString = GetLV(seosAppModeOid) + GetLV(oidMasterTag) + GetLV(oidConfigMessage) + GetLV(oidInternalAuth) + "02010202FF00";
 
                                     // The SEOS OIDs are both key-checked and embedded in this
                                     // single configuration item.
@@ -498,15 +498,15 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
                 // map.
                 default:
                     dataMap = new DESFireDataMap(MapIndex, DataMapDataStruct.Default);
-                    DESFireDataMap deFireMap = dataMap as DESFireDataMap;
+                    DESFireDataMap desFireMap = dataMap as DESFireDataMap;
 
-                    deFireMap.AID = (uint)Map.AID;
-                    deFireMap.ClearText = Map.ClearTextFileTransmission;
-                    deFireMap.FileToRead = (DESfireFileId)(byte)Map.FileNumber;
-                    deFireMap.SizeToRead = Map.FileSize;
+                    desFireMap.AID = (uint)Map.AID;
+                    desFireMap.ClearText = Map.ClearTextFileTransmission;
+                    desFireMap.FileToRead = (DESfireFileId)(byte)Map.FileNumber;
+                    desFireMap.SizeToRead = Map.FileSize;
                     dataMap.StartingPositionOfInputData = (uint)Map.DataOffset;
-                    deFireMap.KeyForAuthentication = (DESfireKeyId)(byte)Map.DESFireKey;
-                    deFireMap.FileFreeAccess = Map.DESFireFreeFileAccess;
+                    desFireMap.KeyForAuthentication = (DESfireKeyId)(byte)Map.DESFireKey;
+                    desFireMap.FileFreeAccess = Map.DESFireFreeFileAccess;
                     dataMap.DataMapAuthKeyAlgo = (DataMapAuthKeyAlgo)(byte)Map.AuthKeyAlgo;
                     // The div algo is converted by enum name rather than numeric value. The source
                     // enum's member names must match DataMapAuthKeyDivAlgo's, or Enum.Parse

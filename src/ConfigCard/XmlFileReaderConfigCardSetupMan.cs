@@ -121,7 +121,7 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
         /// </summary>
         public SortedList<string, ReaderConfigPluginInfo> ListAll(bool EnabledOnly)
         {
-            SortedList<string, ReaderConfigPluginInfo> ReaderConfigPlugins = new SortedList<string, ReaderConfigPluginInfo>();
+            SortedList<string, ReaderConfigPluginInfo> readerConfigPlugins = new SortedList<string, ReaderConfigPluginInfo>();
 
             foreach (PluginInfo pi in PluginManager.ListAllPlugins(false, true, false))
             {
@@ -129,12 +129,12 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
                 {
                     if (!EnabledOnly || pi.Enabled)
                     {
-                        ReaderConfigPlugins.Add(pi.FullClassName, pi as ReaderConfigPluginInfo);
+                        readerConfigPlugins.Add(pi.FullClassName, pi as ReaderConfigPluginInfo);
                     }
                 }
             }
 
-            return ReaderConfigPlugins;
+            return readerConfigPlugins;
         }
 
         public int Count()
@@ -147,9 +147,9 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
         /// </summary>
         public void DeleteAll()
         {
-            foreach (ReaderConfigPluginInfo sio in ListAll().Values)
+            foreach (ReaderConfigPluginInfo pluginInfo in ListAll().Values)
             {
-                Delete(sio);
+                Delete(pluginInfo);
             }
         }
     }    

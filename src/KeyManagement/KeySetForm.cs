@@ -728,8 +728,8 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
             {
 
                 object selectedObj = manageKeysGridView.GetRow(manageKeysGridView.FocusedRowHandle);
-                string selectedKst = ddlKeySetType.SelectedItem.ToString();
-                int[] selectedKeyTypeLengths = KeySet.KeySetTypeLengthTable[selectedKst];
+                string selectedKeySetType = ddlKeySetType.SelectedItem.ToString();
+                int[] selectedKeyTypeLengths = KeySet.KeySetTypeLengthTable[selectedKeySetType];
                 int minimumKeyOidLength = (selectedObj as KeyGridItem).MinimumOidLength;
                 EncoderInfo encoder = new EncoderInfo(_encoderName);
                 // The type's first allowed length is passed as the default, or null when the type
@@ -738,7 +738,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                 try
                 {
                     keyCreateForm.RestrictKeyLength = (selectedKeyTypeLengths.Length == 1);
-                    keyCreateForm.ShowSeosADFOidCheckBox = selectedKst.ToUpper() == "SEOS";
+                    keyCreateForm.ShowSeosADFOidCheckBox = selectedKeySetType.ToUpper() == "SEOS";
                     keyCreateForm.CheckSeosADFOidCheckBox = (selectedObj as KeyGridItem).KeyTypeValue == KeyIdentifier.SeosSoAdfOid.ToString();
 
                     if (keyCreateForm.ShowDialog(this) == DialogResult.OK)

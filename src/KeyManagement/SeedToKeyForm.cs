@@ -36,10 +36,10 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
 
 		private void btnGenerateKeys_Click(object sender, EventArgs e)
 		{
-			string empty = string.Empty;
+			string message;
 			if (!string.IsNullOrEmpty(this.seedTextBox.Text))
 			{
-				this.GeneratedKeyKmc = SeedToKeyGenerator.CalculateKey(Application.StartupPath, this.seedTextBox.Text, SeedToKeyType.SEOS, out empty);
+				this.GeneratedKeyKmc = SeedToKeyGenerator.CalculateKey(Application.StartupPath, this.seedTextBox.Text, SeedToKeyType.SEOS, out message);
 				base.DialogResult = DialogResult.OK;
 				base.Close();
 				return;
@@ -53,10 +53,10 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
 			// already hold. With no key manager or no free label, the name is left unchanged.
 			for (int i = 1; i < 65535; i++)
 			{
-				string text = "SeedToKey_" + i;
-				if (this.KeyManager != null && this.KeyManager.GetCustomKeyByLabel(this.EncoderInfo.EngineID, text) == null)
+				string keyLabel = "SeedToKey_" + i;
+				if (this.KeyManager != null && this.KeyManager.GetCustomKeyByLabel(this.EncoderInfo.EngineID, keyLabel) == null)
 				{
-					this.keyNameTextBox.Text = text;
+					this.keyNameTextBox.Text = keyLabel;
 					return;
 				}
 			}

@@ -428,16 +428,16 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
 
         /// <summary>
         /// Sets the plugin drop down list to the proper plugin by DLL name.
-        /// Args: DesireFullClassName - The full class name for the DLL.
+        /// Args: desiredFullClassName - The full class name for the DLL.
         /// </summary>
-        /// <param name="DesireFullClassName"></param>
-        private void SetPluginDropDownDisplayName(string DesireFullClassName)
+        /// <param name="desiredFullClassName"></param>
+        private void SetPluginDropDownDisplayName(string desiredFullClassName)
         {
             for(int i=0; i < ddlPluginList.Properties.Items.Count; i++)
             {
                 // Matched by name because the list now holds the entries of a fresh ListAll. With
                 // no match the selection is left as it is.
-                if(((ReaderConfigPluginInfo)ddlPluginList.Properties.Items[i]).FullClassName == DesireFullClassName)
+                if(((ReaderConfigPluginInfo)ddlPluginList.Properties.Items[i]).FullClassName == desiredFullClassName)
                 {
                     ddlPluginList.SelectedIndex = i;
                     break;
@@ -657,11 +657,11 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
         /// Does the Download Dlls to Sam in a Thread, because the SAM Dlls; LASER Card will ping back the SAM to handle UI, the 'worker' needs to free 
         /// to create a new thread to handle the request for UI
         /// </summary>
-        /// <param name="File"></param>
-        private void InstallAppletThread(object File)
+        /// <param name="installInfoObj"></param>
+        private void InstallAppletThread(object installInfoObj)
         {
             // The thread argument is the AppletInstallInfo built in VerifySamIsGoodToGo.
-            AppletInstallInfo installInfo = File as AppletInstallInfo;
+            AppletInstallInfo installInfo = installInfoObj as AppletInstallInfo;
 
             try
             {
@@ -720,11 +720,11 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
         #endregion Applet Loading
 
         #region Busy Control
-        public void LoadDockPanel(DockVisibility v, Size s)
+        public void LoadDockPanel(DockVisibility visibility, Size size)
         {
             // Applies a stored size and visibility to the side panel.
-            dockPanel1.Size = new Size(s.Width, s.Height);
-            dockPanel1.Visibility = v;
+            dockPanel1.Size = size;
+            dockPanel1.Visibility = visibility;
         }
 
         private void StartBusy()
@@ -772,7 +772,7 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
         /// </summary>
         private void ThreadBusyOp(ThreadStart op)
         {
-            Thread pt = new Thread(delegate()
+            Thread opThread = new Thread(delegate()
             {
                 try
                 {
@@ -787,15 +787,15 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
                     // Cleared in finally so the flag drops even when op throws; any pending
                     // suspension notice is then sent.
                     _samCommInProgress = false;
-                    NotifySamCommCommComplete();
+                    NotifySamCommComplete();
                 }
             });
-            pt.IsBackground = true;
-            pt.Start();
+            opThread.IsBackground = true;
+            opThread.Start();
             StartBusy();
         }
 
-        private void NotifySamCommCommComplete()
+        private void NotifySamCommComplete()
         {
             if (_notifyWhenSamCommComplete)
             {
