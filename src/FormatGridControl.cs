@@ -478,8 +478,7 @@ namespace ELBETO.UniversalProgrammer.Core
             }
             else if (this.formatParamsGridView.FocusedColumn.FieldName == Resources.FormatParamDefaultValue)
             {
-                var currParamType = this.formatParamsGridView.GetFocusedRowCellValue(Resources.FormatParamType);
-                FormatParamType paramType = (FormatParamType)currParamType;
+                FormatParamType paramType = (FormatParamType)this.formatParamsGridView.GetFocusedRowCellValue(Resources.FormatParamType);
                 if (paramType == FormatParamType.PreviousWorkInstruction ||
                     InstructionType == WorkInstructionType.VerifyRead)
                 {
@@ -501,14 +500,13 @@ namespace ELBETO.UniversalProgrammer.Core
             if (e.Column.FieldName == Resources.FormatParamType)
             {
                 // reset static parameters to not enforce uniqueness
-                var value = this.formatParamsGridView.GetRowCellValue(e.RowHandle, Resources.FormatParamType);
-                FormatParamType valueParamType = (FormatParamType)value;
+                FormatParamType valueParamType = (FormatParamType)this.formatParamsGridView.GetRowCellValue(e.RowHandle, Resources.FormatParamType);
                 // Static fields cannot enforce uniqueness, so the flag is cleared right away
                 // instead of waiting for ValidateSelectedFormatParameters to reject it.
                 if (valueParamType == FormatParamType.Static)
                 {
                     var currEnfoceUnique = this.formatParamsGridView.GetRowCellValue(e.RowHandle, Resources.FormatEnfoceUnique);
-                    if (currEnfoceUnique != null && currEnfoceUnique is bool)
+                    if (currEnfoceUnique is bool)
                     {
                         if ((bool)currEnfoceUnique)
                         {
@@ -584,7 +582,7 @@ namespace ELBETO.UniversalProgrammer.Core
         void paramTypeComboBoxEditor_EditValueChanging(object sender, ChangingEventArgs e)
         {
             // convert the display text to the appropriate value before the change is made
-            string editValue = e.NewValue != null && e.NewValue is string ? e.NewValue as string : string.Empty;
+            string editValue = e.NewValue as string ?? string.Empty;
             if (editValue == Resources.FormatParamTypeAutoIncrement)
             {
                 e.NewValue = FormatParamType.AutoIncrement;

@@ -182,7 +182,7 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
                                 {
                                     // The scan is used only to confirm that a card is present. Its
                                     // result is discarded.
-                                    CardInfo cardInfo = configCard.ScanFieldForCard();
+                                    configCard.ScanFieldForCard();
                                 }
                                 catch (ArtemisMessageException ex)
                                 {

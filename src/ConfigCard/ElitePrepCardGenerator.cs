@@ -86,7 +86,7 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
 
                                                 // The scan is only made so that a missing card fails
                                                 // here, as CardNotOnReader, before any key lookup.
-                                                CardInfo cardInfo = programmer.ScanFieldForCard();
+                                                programmer.ScanFieldForCard();
                                             }
                                             catch (ArtemisMessageException ex)
                                             {
@@ -116,9 +116,9 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
                                             // number, then the current one; if neither contains
                                             // "ICE", a fixed default is used.
                                             string iceSubstring = "ICE";
-                                            if (newSnmpConfig.Contains(iceSubstring) == true)
+                                            if (newSnmpConfig.Contains(iceSubstring))
                                                 param.ICENumber = newSnmpConfig;
-                                            else if (currentSnmpConfig.Contains(iceSubstring) == true)
+                                            else if (currentSnmpConfig.Contains(iceSubstring))
                                                 param.ICENumber = currentSnmpConfig;
                                             else
                                                 param.ICENumber = "ICE9999";

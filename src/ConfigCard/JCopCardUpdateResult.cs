@@ -58,7 +58,7 @@ namespace ELBETO.UniversalProgrammer.Core.ConfigCard
                                         return JCopCardUpdateResult.SecureChannelError;
                                     }
 
-                                    CardInfo cardInfo = programmer.ScanFieldForCard();
+                                    programmer.ScanFieldForCard();
                                 }
                                 catch (ArtemisMessageException ex)
                                 {

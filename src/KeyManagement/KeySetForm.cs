@@ -469,7 +469,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                     if (OID == key.OID)
                         return key;
             }
-            return (new Key());
+            return new Key();
         }
 
         private IList<string> GetKeySetNames()
@@ -519,10 +519,9 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                 Key standardKey = StandardElbetoKeyDescriptionLookupTable.ContainsKey(selectedKeyType) ? StandardElbetoKeyDescriptionLookupTable[selectedKeyType] : null;
                 if (standardKey != null && !customKeySelectComboBox.Items.Contains(standardKey))
                 {
-                    Key key = new Key();
-                    key.OID = standardKey.OID;
-                    key.KeyLabel = (GroupMode && !string.IsNullOrEmpty(selectedKeyGridItem.GroupName)) ? ELBETO.UniversalProgrammer.Core.Properties.Resources.Standard + " " + selectedKeyGridItem.GroupName + " " + ELBETO.UniversalProgrammer.Core.Properties.Resources.Key : standardKey.KeyLabel;
-                    Key labelForStandardKey = key;
+                    Key labelForStandardKey = new Key();
+                    labelForStandardKey.OID = standardKey.OID;
+                    labelForStandardKey.KeyLabel = (GroupMode && !string.IsNullOrEmpty(selectedKeyGridItem.GroupName)) ? ELBETO.UniversalProgrammer.Core.Properties.Resources.Standard + " " + selectedKeyGridItem.GroupName + " " + ELBETO.UniversalProgrammer.Core.Properties.Resources.Key : standardKey.KeyLabel;
 
                     customKeySelectComboBox.Items.Insert(0, labelForStandardKey);
                     // The row's standard key is replaced with the object just inserted at index 0,
@@ -569,7 +568,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                         using (_progressDlg = new ProgressDialog(ELBETO.UniversalProgrammer.Core.Properties.Resources.InstallingPluginPackage))
                         {
                             _progressDlg.AllowCancel = false;
-                            _progressDlg.Text = string.Format(ELBETO.UniversalProgrammer.Core.Properties.Resources.UploadingKeySet);
+                            _progressDlg.Text = ELBETO.UniversalProgrammer.Core.Properties.Resources.UploadingKeySet;
                             _progressDlg.Message = ELBETO.UniversalProgrammer.Core.Properties.Resources.UploadingKeySet + ": " + name;
                             _progressDlg.Shown += delegate { threadUploadKeySet.Start(newKeySet); };
                             _progressDlg.ShowDialog();
@@ -588,7 +587,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
         /// </summary>
         private static void UploadNewKeySetThread(object newKeySetObj)
         {
-            if (newKeySetObj != null && newKeySetObj is KeySet)
+            if (newKeySetObj is KeySet)
             {
                 KeySet newKeySet = newKeySetObj as KeySet;
                 for (int i = 0; i < newKeySet.KeySetItems.Count; i++)

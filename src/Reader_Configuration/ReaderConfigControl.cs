@@ -531,7 +531,7 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
             {   
                 // An item that is not a ReaderConfigPluginInfo passes null, which makes the check
                 // return false without installing anything.
-                return VerifySamIsGoodToGo(this.ParentForm, this.SelectedEncoder, ddlPluginList.SelectedItem is ReaderConfigPluginInfo ? ddlPluginList.SelectedItem as ReaderConfigPluginInfo : null);
+                return VerifySamIsGoodToGo(this.ParentForm, this.SelectedEncoder, ddlPluginList.SelectedItem as ReaderConfigPluginInfo);
             }
             return false;
         }
@@ -835,9 +835,7 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
         {
             if (DockPanelSelectedEventChanged != null)
             {
-                Size selectedSize = dockPanel1.Size;
-                string selectedVisibility = dockPanel1.Visibility.ToString();
-                DockPanelSelectedEventChanged(this, new DockPanelPropertiesEventArgs(selectedSize, selectedVisibility));
+                DockPanelSelectedEventChanged(this, new DockPanelPropertiesEventArgs(dockPanel1.Size, dockPanel1.Visibility.ToString()));
             }
         }
 
@@ -845,9 +843,7 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
         {
             if (DockPanelSelectedEventChanged != null)
             {
-                Size selectedSize = dockPanel1.Size;
-                string selectedVisibility = dockPanel1.Visibility.ToString();
-                DockPanelSelectedEventChanged(this, new DockPanelPropertiesEventArgs(selectedSize, selectedVisibility));
+                DockPanelSelectedEventChanged(this, new DockPanelPropertiesEventArgs(dockPanel1.Size, dockPanel1.Visibility.ToString()));
             }
 
         }
