@@ -121,7 +121,7 @@ namespace ELBETO.UniversalProgrammer.Core
 						_dbElbetoKeys = keyManager.ListAllKnownKeys(engineId);
 
 						ElbetoGlobal.Smartcard.Reader.Artemis.Configuration.ConfigurationManager confMan =
-							ELBETO.UniversalProgrammer.Base.SamAuthentication.CurrentSam.GetAuthConfigurationManager(sam);
+							SamAuthentication.CurrentSam.GetAuthConfigurationManager(sam);
 
 						// Get Custom Keys
 						OnAnalyzingStageChangedEvent(AnalyzingStage.ReadEncoderCustomKeys);

@@ -23,9 +23,9 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
         /// This entry is matched by identity, not by value. It marks the "create new key" choice in
         /// the key list.
         /// </summary>
-        private static ELBETO.UniversalProgrammer.Base.Key CREATE_NEW_KEY = new ELBETO.UniversalProgrammer.Base.Key()
+        private static Key CREATE_NEW_KEY = new Key()
         {
-            KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.CreateNewKey,
+            KeyLabel = Resources.CreateNewKey,
             OID = "CREATE_NEW_KEY"
         };
 
@@ -42,32 +42,32 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                 if (_standardElbetoKeyDescriptionLookupTable == null)
                 {
                     _standardElbetoKeyDescriptionLookupTable = new SortedList<string, Key>(5);
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.DesfireSoApplicationAuthenticationKey0.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardDesFireSoAppKey0, OID = "2B0601040181E438010102011001010103" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.DesfireSoApplicationAuthenticationKey1.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardDesFireSoAppKey1, OID = "2B0601040181E438010102011001010201" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.DesfireSoApplicationAuthenticationKey2.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardDesFireSoAppKey2, OID = "2B0601040181E438010102011001010303" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.DesfireSoApplicationAuthenticationKey3.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardDesFireSoAppKey3, OID = "2B0601040181E438010102011001010403" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.IclassLegacyApplicationAccessKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardIClassLegacyAppAuthKey, OID = "2B0601040181E438010102010701" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.IclassLegacyApplicationEncryptionKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardIClassLegacyAppEncryptionKey, OID = "2B0601040181E43801010201090501" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.IclassSecurityObjectAccessKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardIClassSoOnlyAuthKey, OID = "2B0601040181E438010102010721" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.MifareMadApplicationAccessKeyB.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardMifareMadElbetoKeyB, OID = "2B0601040181E438010102010B030301" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.MifareGenuineSecurityObjectAccessKeyA.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardMifareGenuineSOKeyA, OID = "2B0601040181E438010102010B03020301" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.MifareGenuineSecurityObjectAccessKeyB.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardMifareGenuineSOKeyB, OID = "2B0601040181E438010102010B03020401" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SecurityObjectEncryptionKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSoEncryptionKey, OID = "2B0601040181E438010102010C0301" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfEncryptionKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosGdfEncryptPrivKey, OID = "2B0601040181E43801010201180101020105" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfMacKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosGdfMacPrivKey, OID = "2B0601040181E43801010201180101020106" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosDesfireAuthenticateDesAesKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosGdfAuthKey, OID = "2B0601040181E43801010201180101020E" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfIntegratorChangeKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosGdfIntegratorChangeKey, OID = "2B0601040181E438010102011801010205" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfIntegrator0EncryptionKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosGdfIntegrator0PrivEncKey, OID = "2B0601040181E43801010201180101020F0101" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfIntegrator0MacKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosGdfIntegrator0MacKey, OID = "2B0601040181E43801010201180101020F0102" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfIntegrator0AuthKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosGdfIntegrator0AuthKey, OID = "2B0601040181E43801010201180101020F02" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfEncryptionKeyA.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosSoAdfEncryptPrivKey, OID = "2B0601040181E4380101020118010102020101" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfMacKeyA.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosSoAdfMacPrivacyKey, OID = "2B0601040181E4380101020118010102020102" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfReadKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosAdfReadKey, OID = "2B0601040181E43801010201180101020203" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfWriteKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosAdfWriteKey, OID = "2B0601040181E43801010201180101020204" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfChangeKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosAdfAdminKey, OID = "2B0601040181E43801010201180101020205" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfOid.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSeosSoAdfOid, OID = "2B0601040181E438010102011801010202" });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SnmpAuthenticationKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSnmpAuthenticationKey, OID = Key.SNMP_AUTHENTICATION_KEY });
-                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SnmpPrivacyKey.ToString(), new Key() { KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.StandardSnmpPrivacyKey, OID = Key.SNMP_PRIVACY_KEY });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.DesfireSoApplicationAuthenticationKey0.ToString(), new Key() { KeyLabel = Resources.StandardDesFireSoAppKey0, OID = "2B0601040181E438010102011001010103" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.DesfireSoApplicationAuthenticationKey1.ToString(), new Key() { KeyLabel = Resources.StandardDesFireSoAppKey1, OID = "2B0601040181E438010102011001010201" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.DesfireSoApplicationAuthenticationKey2.ToString(), new Key() { KeyLabel = Resources.StandardDesFireSoAppKey2, OID = "2B0601040181E438010102011001010303" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.DesfireSoApplicationAuthenticationKey3.ToString(), new Key() { KeyLabel = Resources.StandardDesFireSoAppKey3, OID = "2B0601040181E438010102011001010403" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.IclassLegacyApplicationAccessKey.ToString(), new Key() { KeyLabel = Resources.StandardIClassLegacyAppAuthKey, OID = "2B0601040181E438010102010701" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.IclassLegacyApplicationEncryptionKey.ToString(), new Key() { KeyLabel = Resources.StandardIClassLegacyAppEncryptionKey, OID = "2B0601040181E43801010201090501" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.IclassSecurityObjectAccessKey.ToString(), new Key() { KeyLabel = Resources.StandardIClassSoOnlyAuthKey, OID = "2B0601040181E438010102010721" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.MifareMadApplicationAccessKeyB.ToString(), new Key() { KeyLabel = Resources.StandardMifareMadElbetoKeyB, OID = "2B0601040181E438010102010B030301" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.MifareGenuineSecurityObjectAccessKeyA.ToString(), new Key() { KeyLabel = Resources.StandardMifareGenuineSOKeyA, OID = "2B0601040181E438010102010B03020301" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.MifareGenuineSecurityObjectAccessKeyB.ToString(), new Key() { KeyLabel = Resources.StandardMifareGenuineSOKeyB, OID = "2B0601040181E438010102010B03020401" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SecurityObjectEncryptionKey.ToString(), new Key() { KeyLabel = Resources.StandardSoEncryptionKey, OID = "2B0601040181E438010102010C0301" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfEncryptionKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosGdfEncryptPrivKey, OID = "2B0601040181E43801010201180101020105" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfMacKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosGdfMacPrivKey, OID = "2B0601040181E43801010201180101020106" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosDesfireAuthenticateDesAesKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosGdfAuthKey, OID = "2B0601040181E43801010201180101020E" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfIntegratorChangeKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosGdfIntegratorChangeKey, OID = "2B0601040181E438010102011801010205" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfIntegrator0EncryptionKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosGdfIntegrator0PrivEncKey, OID = "2B0601040181E43801010201180101020F0101" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfIntegrator0MacKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosGdfIntegrator0MacKey, OID = "2B0601040181E43801010201180101020F0102" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosGdfIntegrator0AuthKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosGdfIntegrator0AuthKey, OID = "2B0601040181E43801010201180101020F02" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfEncryptionKeyA.ToString(), new Key() { KeyLabel = Resources.StandardSeosSoAdfEncryptPrivKey, OID = "2B0601040181E4380101020118010102020101" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfMacKeyA.ToString(), new Key() { KeyLabel = Resources.StandardSeosSoAdfMacPrivacyKey, OID = "2B0601040181E4380101020118010102020102" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfReadKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosAdfReadKey, OID = "2B0601040181E43801010201180101020203" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfWriteKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosAdfWriteKey, OID = "2B0601040181E43801010201180101020204" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfChangeKey.ToString(), new Key() { KeyLabel = Resources.StandardSeosAdfAdminKey, OID = "2B0601040181E43801010201180101020205" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SeosSoAdfOid.ToString(), new Key() { KeyLabel = Resources.StandardSeosSoAdfOid, OID = "2B0601040181E438010102011801010202" });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SnmpAuthenticationKey.ToString(), new Key() { KeyLabel = Resources.StandardSnmpAuthenticationKey, OID = Key.SNMP_AUTHENTICATION_KEY });
+                    _standardElbetoKeyDescriptionLookupTable.Add(KeyIdentifier.SnmpPrivacyKey.ToString(), new Key() { KeyLabel = Resources.StandardSnmpPrivacyKey, OID = Key.SNMP_PRIVACY_KEY });
                 }
                 return _standardElbetoKeyDescriptionLookupTable;
             }
@@ -273,7 +273,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
 
             foreach (KeyGridItem keyGridItem in _keyGridItems)
             {
-                foreach (ELBETO.UniversalProgrammer.Base.KeySetTypeItem keySetTypeItem in KeySet.KeySetItemTypeTable[ddlKeySetType.SelectedItem.ToString()])
+                foreach (KeySetTypeItem keySetTypeItem in KeySet.KeySetItemTypeTable[ddlKeySetType.SelectedItem.ToString()])
                 {
                     if (keySetTypeItem.KeyTypeValue == keyGridItem.KeyTypeValue)
                     {
@@ -358,7 +358,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
             // existing set takes its keys from its items and its metadata from the type table.
             if (_keySet == null)
             {
-                foreach (ELBETO.UniversalProgrammer.Base.KeySetTypeItem item in KeySet.KeySetItemTypeTable[ddlKeySetType.SelectedItem.ToString()])
+                foreach (KeySetTypeItem item in KeySet.KeySetItemTypeTable[ddlKeySetType.SelectedItem.ToString()])
                 {
                     if (item.HighlightKey)
                     {
@@ -376,7 +376,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                         {
                             Key key = new Key();
                             key.OID = standardKey.OID;
-                            key.KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.Standard + " " + item.GroupName + " " + ELBETO.UniversalProgrammer.Core.Properties.Resources.Key;
+                            key.KeyLabel = Resources.Standard + " " + item.GroupName + " " + Resources.Key;
                             standardKey = key;
                         }
 
@@ -391,13 +391,13 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
             }
             else
             {
-                foreach (ELBETO.UniversalProgrammer.Base.IKeySetItem item in _keySet.KeySetItems)
+                foreach (IKeySetItem item in _keySet.KeySetItems)
                 {
                     bool highlightKey = false;
                     string description = string.Empty;
                     int minimumOidLength = 0;
                     string groupName = string.Empty;
-                    foreach (ELBETO.UniversalProgrammer.Base.KeySetTypeItem typeItem in KeySet.KeySetItemTypeTable[ddlKeySetType.SelectedItem.ToString()])
+                    foreach (KeySetTypeItem typeItem in KeySet.KeySetItemTypeTable[ddlKeySetType.SelectedItem.ToString()])
                     {
                         if (typeItem.KeyTypeValue == item.KeyTypeValue)
                         {
@@ -424,7 +424,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                         {
                             Key key = new Key();
                             key.OID = standardKey.OID;
-                            key.KeyLabel = ELBETO.UniversalProgrammer.Core.Properties.Resources.Standard + " " + groupName + " " + ELBETO.UniversalProgrammer.Core.Properties.Resources.Key;
+                            key.KeyLabel = Resources.Standard + " " + groupName + " " + Resources.Key;
                             standardKey = key;
                         }
 
@@ -521,7 +521,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                 {
                     Key labelForStandardKey = new Key();
                     labelForStandardKey.OID = standardKey.OID;
-                    labelForStandardKey.KeyLabel = (GroupMode && !string.IsNullOrEmpty(selectedKeyGridItem.GroupName)) ? ELBETO.UniversalProgrammer.Core.Properties.Resources.Standard + " " + selectedKeyGridItem.GroupName + " " + ELBETO.UniversalProgrammer.Core.Properties.Resources.Key : standardKey.KeyLabel;
+                    labelForStandardKey.KeyLabel = (GroupMode && !string.IsNullOrEmpty(selectedKeyGridItem.GroupName)) ? Resources.Standard + " " + selectedKeyGridItem.GroupName + " " + Resources.Key : standardKey.KeyLabel;
 
                     customKeySelectComboBox.Items.Insert(0, labelForStandardKey);
                     // The row's standard key is replaced with the object just inserted at index 0,
@@ -565,11 +565,11 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                         // blocks until the worker closes it, so sets upload one after another.
                         // The worker starts once the dialog is shown, so that its updates and its
                         // closing find the dialog's handle.
-                        using (_progressDlg = new ProgressDialog(ELBETO.UniversalProgrammer.Core.Properties.Resources.InstallingPluginPackage))
+                        using (_progressDlg = new ProgressDialog(Resources.InstallingPluginPackage))
                         {
                             _progressDlg.AllowCancel = false;
-                            _progressDlg.Text = ELBETO.UniversalProgrammer.Core.Properties.Resources.UploadingKeySet;
-                            _progressDlg.Message = ELBETO.UniversalProgrammer.Core.Properties.Resources.UploadingKeySet + ": " + name;
+                            _progressDlg.Text = Resources.UploadingKeySet;
+                            _progressDlg.Message = Resources.UploadingKeySet + ": " + name;
                             _progressDlg.Shown += delegate { threadUploadKeySet.Start(newKeySet); };
                             _progressDlg.ShowDialog();
                         }
@@ -596,11 +596,11 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                     // Progress uses integer division, giving equal whole-number steps. With 3
                     // items it reports 0, 33 and 66, then 100 after the loop. An empty item list
                     // never reaches the division.
-                    UpdateProgressDialog(_progressDlg, ELBETO.UniversalProgrammer.Core.Properties.Resources.UploadingKeySet + ": " + keySetItem.KeySetName,
+                    UpdateProgressDialog(_progressDlg, Resources.UploadingKeySet + ": " + keySetItem.KeySetName,
                                          i * (100 / newKeySet.KeySetItems.Count));
                     keySetItem.Save();
                 }
-                UpdateProgressDialog(_progressDlg, ELBETO.UniversalProgrammer.Core.Properties.Resources.Complete, 100);
+                UpdateProgressDialog(_progressDlg, Resources.Complete, 100);
                 CloseProgressDialog(_progressDlg, DialogResult.OK);
             }
         }
@@ -672,14 +672,14 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
             // The comparison is exact, so names differing only in case are allowed.
             if (_keySetNames.Contains(txtKeySetName.Text))
             {
-                DevExpress.XtraEditors.XtraMessageBox.Show(ELBETO.UniversalProgrammer.Core.Properties.Resources.KeysetProvideUniqueName,
-                                ELBETO.UniversalProgrammer.Core.Properties.Resources.KeysetDuplicateName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                DevExpress.XtraEditors.XtraMessageBox.Show(Resources.KeysetProvideUniqueName,
+                                Resources.KeysetDuplicateName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
             if (string.IsNullOrEmpty(txtKeySetName.Text))
             {
-                DevExpress.XtraEditors.XtraMessageBox.Show(ELBETO.UniversalProgrammer.Core.Properties.Resources.KeysetProvideName,
-                                ELBETO.UniversalProgrammer.Core.Properties.Resources.KeysetInvalidName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                DevExpress.XtraEditors.XtraMessageBox.Show(Resources.KeysetProvideName,
+                                Resources.KeysetInvalidName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
@@ -706,7 +706,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
             }
             _keySet = null;
             BindGrid();
-            KeySetName = string.Concat(ELBETO.UniversalProgrammer.Core.Properties.Resources.Custom, " ", ddlKeySetType.SelectedItem, " ", ELBETO.UniversalProgrammer.Core.Properties.Resources.KeySet);
+            KeySetName = string.Concat(Resources.Custom, " ", ddlKeySetType.SelectedItem, " ", Resources.KeySet);
 
             if (CurrentKeysAreGroupable())
             {
@@ -778,7 +778,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
                 {
                     if (!StandardElbetoKeyDescriptionLookupTable.ContainsKey(selectedKeyGridItem.KeyTypeValue) || StandardElbetoKeyDescriptionLookupTable[selectedKeyGridItem.KeyTypeValue].OID != (e.NewValue as Key).OID)
                     {
-                        XtraMessageBox.Show(ELBETO.UniversalProgrammer.Core.Properties.Resources.CustomGDFLength18ByteMin, ELBETO.UniversalProgrammer.Core.Properties.Resources.Warning);
+                        XtraMessageBox.Show(Resources.CustomGDFLength18ByteMin, Resources.Warning);
                         e.Cancel = true;
                         return;
                     }
@@ -827,7 +827,7 @@ namespace ELBETO.UniversalProgrammer.Core.KeyManagement
             {
                 // The display name comes from the override table when present; otherwise
                 // underscores are shown as spaces.
-                e.DisplayText = ELBETO.UniversalProgrammer.Base.Key.KeyNameOverrideTable.ContainsKey(e.CellValue as string) ? ELBETO.UniversalProgrammer.Base.Key.KeyNameOverrideTable[e.CellValue as string] : e.DisplayText.Replace("_", " ");
+                e.DisplayText = Key.KeyNameOverrideTable.ContainsKey(e.CellValue as string) ? Key.KeyNameOverrideTable[e.CellValue as string] : e.DisplayText.Replace("_", " ");
             }
 
             if (e.Column == keyTypeGridColumn || e.Column == groupNameGridColumn)

@@ -218,8 +218,6 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
         }
 
 
-        #region Functionality being done
-
         public void CreateConfigCard()
         {
             if (_currentReaderPlugin == null)
@@ -376,8 +374,6 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
             }
         }
 
-        #endregion
-
         #region Misc functions
 
         public void ReloadPlugins()
@@ -459,7 +455,7 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
             {
                 int remainingCredits;
                 // The counter comes back through the out parameter.
-                ELBETO.UniversalProgrammer.Core.ConfigCard.ConfigCardGenerator.GetCredentialCounters(SelectedEncoder, SamAuthentication.CurrentSam.GetSecureChannelKey(), out remainingCredits);
+                ConfigCard.ConfigCardGenerator.GetCredentialCounters(SelectedEncoder, SamAuthentication.CurrentSam.GetSecureChannelKey(), out remainingCredits);
                 txtRemainingCredits.Text = remainingCredits.ToString();
             }
         }
@@ -560,11 +556,11 @@ namespace ELBETO.UniversalProgrammer.Core.Reader_Configuration
                     // The field and the local name the same dialog. This method disposes it once
                     // ShowDialog returns, while the worker thread reaches it through the field to
                     // post progress and to close it.
-                    using (ProgressDialog dlg = _techSwitchProgressDlg = new ProgressDialog(ELBETO.UniversalProgrammer.Core.Properties.Resources.InstallingPluginPackage))
+                    using (ProgressDialog dlg = _techSwitchProgressDlg = new ProgressDialog(Properties.Resources.InstallingPluginPackage))
                     {
                         _techSwitchProgressDlg.AllowCancel = false;
 
-                        _techSwitchProgressDlg.Text = ELBETO.UniversalProgrammer.Core.Properties.Resources.LoadingReaderConfigApplet;
+                        _techSwitchProgressDlg.Text = Properties.Resources.LoadingReaderConfigApplet;
                         Thread installAppletThread = new Thread(InstallAppletThread);
                         installAppletThread.Name = "SAM Dll Uploading Thread";
                         // A thread start takes a single object, so the plugin, encoder and parent
